@@ -59,7 +59,7 @@ namespace Jaltevo.Tools.Logging
                 Directory.CreateDirectory(Settings.Default.LogDirectory);
 			}
 
-			LastLogFilenameWithFullPath = string.Format(@"{0}\{1}", Settings.Default.LogDirectory, string.Format(Settings.Default.LogFilename, DateTime.Now.ToString("yyyyMMdd")));
+			LastLogFilenameWithFullPath = Path.Combine(Settings.Default.LogDirectory, string.Format(Settings.Default.LogFilename, DateTime.Now.ToString("yyyyMMdd")));
 			// Tries 100 times to create a log file if file cannot be opened
 			for (int i = 0; i < 100; i++)
 			{
@@ -77,7 +77,7 @@ namespace Jaltevo.Tools.Logging
 				}
 
 				// Else we changes filename
-				LastLogFilenameWithFullPath = string.Format(@"{0}\{1}({2})", Settings.Default.LogDirectory, string.Format(Settings.Default.LogFilename, DateTime.Now.ToString("yyyyMMdd")), i);
+				LastLogFilenameWithFullPath = Path.Combine(Settings.Default.LogDirectory, string.Format("{0}({1})", string.Format(Settings.Default.LogFilename, DateTime.Now.ToString("yyyyMMdd")), i));
 			}
 
 			// If log's not open, we cannot write logs!

@@ -63,7 +63,7 @@ namespace PingEmailSentinelConsole
                     {
                         reply = pingSender.Send(Settings.Default.AdressesToCheck[i], Settings.Default.PingTimeoutMilliseconds);
                     }
-                    catch (PingException ex)
+                    catch (Exception ex) when (ex is PingException || ex is System.Net.Sockets.SocketException)
                     {
                         nbrConsecutiveFail[i]++;
                         nbrConsecutiveSuccess[i] = 0;
