@@ -184,8 +184,7 @@ namespace Jaltevo.Tools.Logging
 				if (_LoggingObject.IsLogOpen) return;
 
 				// Opens log, and set default variables
-				DateTime d = DateTime.Now;
-				_LogDate = d.Date;
+				_LogDate = DateTime.Now.Date;
 				NumberOfErrorOccured = 0;
 				NumberOfWarningOccured = 0;
 
@@ -705,7 +704,6 @@ namespace Jaltevo.Tools.Logging
 			msg.Body = BodyString;
 			msg.IsBodyHtml = false;
 			msg.Priority = Priority;
-			msg.Body = BodyString;
 
 			// Add attachments
 			foreach (Attachment att in ListAttachments)
@@ -771,7 +769,7 @@ namespace Jaltevo.Tools.Logging
 				destination = File.Open(Filename, FileMode.Open);
 				GZipStream compressionStream = new GZipStream(res, System.IO.Compression.CompressionMode.Compress, true);
 
-				while ((bytesRead = destination.Read(buffer, 0, 1024)) > 0)
+				while ((bytesRead = destination.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					compressionStream.Write(buffer, 0, bytesRead);
 				}
