@@ -631,27 +631,27 @@ namespace Jaltevo.Tools.Logging
 			// We can send mail, do it
 			try
 			{
-				foreach (string recpient in Settings.Default.EmailRecipients)
+				foreach (string recipient in Settings.Default.EmailRecipients)
 				{
 					lAtt = new List<Attachment>();
 					// Attach log file
-					Attachment attTextFile = CreateAttachmenLog(lastLogFilenameWithFullPath);
+					Attachment attTextFile = CreateAttachmentLog(lastLogFilenameWithFullPath);
 					lAtt.Add(attTextFile); // Add attachment to list, to dispose it on finished
 
 					if (NumberOfErrorOccured != 0)
 					{
 						// Sends mail with errors
-						SendIndividualMail("Logging", recpient, string.Format("{0} Logging *** WITH ERRORS ***", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were *** {0} *** errors detected...{1}{2}", NumberOfErrorOccured, Environment.NewLine, GetSummaryText()), MailPriority.High, lAtt);
+						SendIndividualMail("Logging", recipient, string.Format("{0} Logging *** WITH ERRORS ***", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were *** {0} *** errors detected...{1}{2}", NumberOfErrorOccured, Environment.NewLine, GetSummaryText()), MailPriority.High, lAtt);
 					}
 					else if (NumberOfWarningOccured != 0)
 					{
 						// Sends mail with warnings
-						SendIndividualMail("Logging", recpient, string.Format("{0} Logging *** WITH WARNINGS ***", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were *** {0} *** warnings detected...{1}{2}", NumberOfWarningOccured, Environment.NewLine, GetSummaryText()), MailPriority.Normal, lAtt);
+						SendIndividualMail("Logging", recipient, string.Format("{0} Logging *** WITH WARNINGS ***", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were *** {0} *** warnings detected...{1}{2}", NumberOfWarningOccured, Environment.NewLine, GetSummaryText()), MailPriority.Normal, lAtt);
 					}
 					else
 					{
 						// Sends mail without any error or warning
-						SendIndividualMail("Logging", recpient, string.Format("{0} Logging", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were no errors detected...{0}{1}", Environment.NewLine, GetSummaryText()), MailPriority.Low, lAtt);
+						SendIndividualMail("Logging", recipient, string.Format("{0} Logging", ApplicationInfo.GetShortAssemblyName(Log.CallingAssembly)), string.Format("There were no errors detected...{0}{1}", Environment.NewLine, GetSummaryText()), MailPriority.Low, lAtt);
 					}
 
 					// Dispose all attachments in list (disposing text file)
@@ -752,7 +752,7 @@ namespace Jaltevo.Tools.Logging
 		/// </summary>
 		/// <param name="Filename">Filename of attachment to attach to mail</param>
 		/// <returns>A valide <see cref="Attachment"/></returns>
-		private static Attachment CreateAttachmenLog(string Filename)
+		private static Attachment CreateAttachmentLog(string Filename)
 		{
 			Attachment att;
 
